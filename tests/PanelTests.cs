@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Talnonex;
+using Talnonex.ConversionInterfaces;
+using Talnonex.GUILibrary;
+using Talnonex.RegistryKit;
+using Xunit;
+
+public class PanelTests : IDisposable
+{
+    private const string Settings = @"Software\Talnonex\Investronica_Wrapper";
+    private static readonly string Folder = AMRegistryKit.GetFolderExe("dumpexp.exe");
+    // Under the home folder: Mono's folder dialog opens only there at the folder it is given.
+    private readonly string temp = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Path.GetRandomFileName());
+    private readonly Form window;
+
+    public PanelTests()
+    {
+        Directory.CreateDirectory(temp);
+        Registry.CurrentUser.DeleteSubKeyTree(Settings, false);
+        using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Settings + @"\Import"))
+            key.SetValue("DestinationPath", temp);
+        using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Settings + @"\Export"))
+            key.SetValue("DestinationPath", "export");
+        window = Program.CreateWindow(Program.LoadPlugins(Folder).Single());
+        window.Show();
+    }
+
+    public void Dispose()
+    {
+        window.Dispose();
+        Registry.CurrentUser.DeleteSubKeyTree(Settings, false);
+        Directory.Delete(temp, true);
+    }
+
+    private T Get<T>(string name) where T : Control
+    {
+        return (T)window.Controls.Find(name, true).Single();
+    }
+
+    // Presses the button; the first window it opens is handed to drive, then closed, and its
+    // caption and its message or report are returned.
+    private string[] Press(string button, Action<Form> drive = null)
+    {
+        string[] seen = null;
+        Timer timer = new Timer { Interval = 100 };
+        timer.Tick += delegate
+        {
+            Form opened = Application.OpenForms.Cast<Form>().ToList().FirstOrDefault(f => f != window);
+            if (opened == null)
+                return;
+            timer.Stop();
+            FieldInfo message = opened.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+            seen = new[] { opened.Text, opened is ReportForm ? ((ReportForm)opened).ReportText : (string)message?.GetValue(opened) };
+            try
+            {
+                drive?.Invoke(opened);
+            }
+            finally
+            {
+                opened.Close();
+            }
+        };
+        timer.Start();
+        Get<Button>(button).PerformClick();
+        timer.Dispose();
+        return seen;
+    }
+
+    private static void Click(Form dialog, string text)
+    {
+        dialog.Controls.OfType<Button>().Single(b => b.Text == text).PerformClick();
+    }
+
+    [Fact]
+    public void HostFindsThePluginByItsAttribute()
+    {
+        ImportPluginWrapper plugin = Program.LoadPlugins(Folder).Single();
+        Assert.Equal("Investronica", plugin.GetGUIName());
+        Assert.Equal("Investronica", window.Text);
+    }
+
+    [Fact]
+    public void PanelIsLaidOutReadablyAndReadsTheImportSettings()
+    {
+        Assert.Equal(temp, Get<TextBox>("DestinationPath").Text);
+        foreach (Control parent in new Control[] { Get<Control>("GUIConvertOptions"), Get<GroupBox>("groupBox1") })
+        {
+            foreach (Control control in parent.Controls)
+            {
+                Assert.True(parent.ClientRectangle.Contains(control.Bounds), control.Name);
+                Assert.False(parent.Controls.Cast<Control>().Any(other => other != control && other.Bounds.IntersectsWith(control.Bounds)), control.Name);
+                if (!(control is TextBox))
+                    Assert.InRange(TextRenderer.MeasureText(control.Text, control.Font).Width, 1, control.Width);
+            }
+        }
+    }
+
+    [Fact]
+    public void SourceBrowseOpensAtTheCurrentFileWithTheFilterAndTakesTheChoice()
+    {
+        string current = Path.Combine(temp, "current.zip"), chosen = Path.Combine(temp, "chosen.zip");
+        File.WriteAllText(current, "");
+        File.WriteAllText(chosen, "");
+        Get<TextBox>("SourceFileName").Text = current;
+        Press("SourceFileLookUpBtn", dialog =>
+        {
+            ComboBox[] boxes = dialog.Controls.OfType<ComboBox>().ToArray();
+            Assert.Contains(boxes, b => b.Text == "current.zip");
+            Assert.Contains(boxes, b => b.Items.Contains("Investronica archives (*.zip)") && b.Items.Contains("All files (*.*)"));
+            boxes.Single(b => b.Text == "current.zip").Text = chosen;
+            Click(dialog, "Open");
+        });
+        Assert.Equal(chosen, Get<TextBox>("SourceFileName").Text);
+    }
+
+    [Fact]
+    public void DestinationBrowseOpensAtTheCurrentFolderAndTakesTheChoice()
+    {
+        Directory.CreateDirectory(Path.Combine(temp, "sub"));
+        Press("DestPathLookUpBtn", dialog =>
+        {
+            TreeView tree = dialog.Controls.OfType<TreeView>().Single();
+            Assert.Equal(Path.GetFileName(temp), tree.SelectedNode.Text);
+            tree.SelectedNode.Expand();
+            tree.SelectedNode = tree.SelectedNode.Nodes.Cast<TreeNode>().Single(n => n.Text == "sub");
+            Click(dialog, "OK");
+        });
+        Assert.Equal(Path.Combine(temp, "sub"), Get<TextBox>("DestinationPath").Text);
+    }
+
+    [Fact]
+    public void RestoreDefaultsEmptiesTheFields()
+    {
+        Get<TextBox>("SourceFileName").Text = "archive.zip";
+        Get<Button>("RestoreDefaults").PerformClick();
+        Assert.Equal("", Get<TextBox>("SourceFileName").Text);
+        Assert.Equal("", Get<TextBox>("DestinationPath").Text);
+    }
+}
