@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -131,6 +132,50 @@ public class PanelTests : IDisposable
             Click(dialog, "OK");
         });
         Assert.Equal(Path.Combine(temp, "sub"), Get<TextBox>("DestinationPath").Text);
+    }
+
+    [Fact]
+    public void UnpackReportsMarkersAndPiecesIntoANewFolder()
+    {
+        string archive = Path.Combine(temp, "cut.zip"), destination = Path.Combine(temp, "new", "folder");
+        using (ZipArchive zip = ZipFile.Open(archive, ZipArchiveMode.Create))
+            foreach (string entry in new[] { "MARCADAS/m1.mrk", "MARCADAS/m2.mrk", "PIEZAS/p1.pcs", "PIEZAS/p2.pcs" })
+                zip.CreateEntry(entry);
+        Get<TextBox>("SourceFileName").Text = archive;
+        Get<TextBox>("DestinationPath").Text = destination;
+        string[] report = Press("buttonDumpExp");
+        Assert.Equal(string.Join("\r\n", "Unpacked markers:", "m1.mrk", "m2.mrk", "Total markers: 2", "",
+            "Unpacked pieces:", "p1.pcs", "p2.pcs", "Total pieces: 2"), report[1]);
+        Assert.Equal(new[] { "m1.mrk", "m2.mrk", "p1.pcs", "p2.pcs" }, Directory.GetFiles(destination).Select(Path.GetFileName).OrderBy(n => n));
+    }
+
+    [Fact]
+    public void UnpackErrorPaths()
+    {
+        string destination = Path.Combine(temp, "out"), archive = Path.Combine(temp, "bad.zip");
+        Get<TextBox>("DestinationPath").Text = destination;
+        Get<TextBox>("SourceFileName").Text = "";
+        Assert.Equal("Information", Press("buttonDumpExp")[0]);
+        Assert.False(Directory.Exists(destination));
+        Assert.True(Get<Button>("SourceFileLookUpBtn").Focused);
+
+        File.WriteAllText(archive, "not a zip");
+        Get<TextBox>("SourceFileName").Text = archive;
+        string[] box = Press("buttonDumpExp");
+        Assert.Equal("Error", box[0]);
+        Assert.Contains("Central Directory", box[1]);
+
+        string tool = Folder + "dumpexp.exe";
+        File.Move(tool, tool + ".away");
+        try
+        {
+            box = Press("buttonDumpExp");
+        }
+        finally
+        {
+            File.Move(tool + ".away", tool);
+        }
+        Assert.Equal(new[] { "Error", "dumpexp.exe was not found at " + tool }, box);
     }
 
     [Fact]
