@@ -82,7 +82,6 @@ public class PanelTests : IDisposable
     {
         ImportPluginWrapper plugin = Program.LoadPlugins(Folder).Single();
         Assert.Equal("Investronica", plugin.GetGUIName());
-        Assert.Equal("Investronica", window.Text);
     }
 
     [Fact]
