@@ -222,7 +222,8 @@ namespace Investronica_Wrapper
                 	dumpexpProc.StartInfo.Arguments = "\"" + SourceFileName.Text + "\"";
                 	if (!string.IsNullOrEmpty(DestinationPath.Text))
                     {
-                		dumpexpProc.StartInfo.Arguments += " \"" + DestinationPath.Text + "\"";
+                		// Backslashes before the closing quote are doubled, or the last would escape it.
+                		dumpexpProc.StartInfo.Arguments += " \"" + System.Text.RegularExpressions.Regex.Replace(DestinationPath.Text, @"\\+$", "$0$0") + "\"";
                     }
                 	dumpexpProc.StartInfo.FileName = path;
                 	dumpexpProc.Start();

@@ -146,6 +146,11 @@ public class PanelTests : IDisposable
         Assert.Equal(string.Join("\r\n", "Unpacked markers:", "m1.mrk", "m2.mrk", "Total markers: 2", "",
             "Unpacked pieces:", "p1.pcs", "p2.pcs", "Total pieces: 2"), report[1]);
         Assert.Equal(new[] { "m1.mrk", "m2.mrk", "p1.pcs", "p2.pcs" }, Directory.GetFiles(destination).Select(Path.GetFileName).OrderBy(n => n));
+
+        // A folder path that ends in a backslash, as a drive root does, reaches dumpexp whole.
+        Get<TextBox>("DestinationPath").Text = destination += "\\";
+        Assert.Equal(report, Press("buttonDumpExp"));
+        Assert.Equal(4, Directory.GetFiles(destination).Length);
     }
 
     [Fact]
