@@ -41,6 +41,10 @@ namespace Investronica_Wrapper
             {
                 components.Dispose();
             }
+            if (disposing && (dumpexpProc != null))
+            {
+                dumpexpProc.Dispose();
+            }
             base.Dispose(disposing);
         }
         
@@ -268,6 +272,7 @@ namespace Investronica_Wrapper
                         ReportForm rf = new ReportForm();
                         rf.ReportText = reportMessage;
                         rf.ShowDialog();
+                        rf.Dispose();
                     }
                     else
                     {
