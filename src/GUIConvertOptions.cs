@@ -235,10 +235,9 @@ namespace Investronica_Wrapper
                     // the output buffer fills.
                     string Result = dumpexpProc.StandardOutput.ReadToEnd();
                     dumpexpProc.WaitForExit();
-                    string split = "\r\n";                                
                     // Splitting on both CR and LF leaves an empty entry between each pair;
                     // FilterReport skips those entries because they are shorter than the tag.
-                    string[] ResultReport = Result.Split(split.ToCharArray());
+                    string[] ResultReport = Result.Split("\r\n".ToCharArray());
 
                     // Only exit code zero is treated as success; any other code shows the raw
                     // output as the error text.
